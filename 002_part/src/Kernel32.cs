@@ -1,0 +1,22 @@
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Win32 library loading entry points, declared with ANSI names.
+/// </summary>
+internal static class Kernel32 {
+    /// <summary>
+    /// Win32 flag that makes dependencies resolve from the loaded library's own folder when a full
+    /// path is given.
+    /// </summary>
+    internal const UInt32 LOAD_WITH_ALTERED_SEARCH_PATH = 0x00000008;
+
+    [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
+    internal static extern UInt32 LoadLibraryExA([In][MarshalAs(UnmanagedType.LPStr)] String name, UInt32 arg1, UInt32 arg2);
+
+    [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
+    internal static extern UInt32 LoadLibraryA([In][MarshalAs(UnmanagedType.LPStr)] String name);
+
+    [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
+    internal static extern UInt32 FreeLibrary(UInt32 hd);
+}
