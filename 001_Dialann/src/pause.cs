@@ -5,11 +5,25 @@ namespace Dialann
     using System.Drawing;
     using System.Windows.Forms;
 
-    internal partial class pause : Form
+    public partial class pause : Form
     {
         private TextBox TXT_MSG;
         private CheckBox CHK_NODISP;
         private IContainer components;
+        private bool nodisp;
+
+        /// <summary>
+        /// Of CallbackDelegate's shape: shows the dialog modally with msg and returns 1 when
+        /// "Do not display from next time" was ticked, else 0.
+        /// </summary>
+        public static int Callback(string msg)
+        {
+            using (pause dlg = new pause(msg))
+            {
+                dlg.ShowDialog();
+                return dlg.nodisp ? 1 : 0;
+            }
+        }
 
         public pause(string msg)
         {
@@ -36,6 +50,16 @@ namespace Dialann
         private void BTN_OK_Click(object sender, EventArgs e)
         {
             this.Close();
+        }
+
+        private void pause_Load(object sender, EventArgs e)
+        {
+            this.Activate();
+        }
+
+        private void pause_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            this.nodisp = this.CHK_NODISP.Checked;
         }
 
         protected override void Dispose(bool disposing)
