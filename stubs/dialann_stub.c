@@ -319,17 +319,18 @@ static int write_bmp(const char *path, XImage *img, Visual *vis)
     memcpy(hdr + 34, &image, 4);
     fwrite(hdr, 1, sizeof hdr, f);
     unsigned char *line = calloc(1, row);
-    unsigned long masks[3] = { vis->blue_mask, vis->green_mask, vis->red_mask };
+    unsigned long masks[3] = { vis->blue_mask, vis->green_mask, vis->red_mask }, top[3];
+    int shift[3];
+    for (int k = 0; k < 3; k++) {
+        for (shift[k] = 0; masks[k] && ! (masks[k] >> shift[k] & 1); shift[k]++) {
+        }
+        top[k] = masks[k] >> shift[k];
+    }
     for (int y = h - 1; y >= 0; y--) {
         for (int x = 0; x < w; x++) {
             unsigned long px = XGetPixel(img, x, y);
             for (int k = 0; k < 3; k++) {
-                unsigned long m = masks[k], c = px & m;
-                while (m && ! (m & 1)) {
-                    m >>= 1;
-                    c >>= 1;
-                }
-                line[x * 3 + k] = m ? (unsigned char)(c * 255 / m) : 0;
+                line[x * 3 + k] = top[k] ? (unsigned char)(((px & masks[k]) >> shift[k]) * 255 / top[k]) : 0;
             }
         }
         fwrite(line, 1, row, f);
