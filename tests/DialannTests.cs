@@ -112,7 +112,7 @@ public class DialannTests {
         Dialann.PrintObj(1, "off", 1);
         Dialann.PrintLnObj("nothing", null);
         string log = Log();
-        Assert.StartsWith("x=[a\\r\\nb]\nn=[42]\nnothing=[System.NullReferenceException", log);
+        Assert.StartsWith("x=[a\\r\\nb]n=[42]\nnothing=[System.NullReferenceException", log);
         Assert.EndsWith("]\n", log);
     }
 

@@ -279,12 +279,12 @@ public static class Dialann {
     }
 
     public static void PrintObj(string val, Object msg) {
-        PrintLn(SubObjectToString(val, msg));
+        Print(SubObjectToString(val, msg));
     }
 
     public static void PrintObj(uint num, string val, Object msg) {
         if (IsPrint(num) != 0) {
-            PrintLn(SubObjectToString(val, msg));
+            Print(SubObjectToString(val, msg));
         }
     }
 

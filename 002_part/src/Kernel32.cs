@@ -12,11 +12,11 @@ internal static class Kernel32 {
     internal const UInt32 LOAD_WITH_ALTERED_SEARCH_PATH = 0x00000008;
 
     [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
-    internal static extern UInt32 LoadLibraryExA([In][MarshalAs(UnmanagedType.LPStr)] String name, UInt32 arg1, UInt32 arg2);
+    internal static extern IntPtr LoadLibraryExA([In][MarshalAs(UnmanagedType.LPStr)] String name, IntPtr arg1, UInt32 arg2);
 
     [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
-    internal static extern UInt32 LoadLibraryA([In][MarshalAs(UnmanagedType.LPStr)] String name);
+    internal static extern IntPtr LoadLibraryA([In][MarshalAs(UnmanagedType.LPStr)] String name);
 
     [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
-    internal static extern UInt32 FreeLibrary(UInt32 hd);
+    internal static extern UInt32 FreeLibrary(IntPtr hd);
 }
