@@ -455,6 +455,7 @@ static const struct clock_kind *kind_of(const struct clock_kind *table, int coun
 {
     return &table[(ctrl > 0 && ctrl < count) ? ctrl : 0];
 }
+#define KIND_OF(table, ctrl) kind_of(table, (int)(sizeof table / sizeof table[0]), ctrl)
 
 void Dialann_stopwatch_open(int ctrl, uint16_t ofs)
 {
@@ -471,7 +472,7 @@ void Dialann_stopwatch_start_sub(uint16_t ofs, const char *path, const char *fun
     struct slot *s = slot_of(&g_stopwatches, ofs);
     snprintf(s->place, sizeof s->place, "%s(%d) %s", path ? path : "???", line, func ? func : "");
     s->started = 1;
-    s->start = clock_now(kind_of(stopwatch_clocks, 6, s->ctrl)->id);
+    s->start = clock_now(KIND_OF(stopwatch_clocks, s->ctrl)->id);
     pthread_mutex_unlock(&g_lock);
 }
 
@@ -486,7 +487,7 @@ void Dialann_stopwatch_println_sub(uint16_t ofs, const char *path, const char *f
 {
     pthread_mutex_lock(&g_lock);
     struct slot *s = slot_of(&g_stopwatches, ofs);
-    const struct clock_kind *k = kind_of(stopwatch_clocks, 6, s->ctrl);
+    const struct clock_kind *k = KIND_OF(stopwatch_clocks, s->ctrl);
     if (s->started) {
         log_line("stopwatch %u: %.6g %s from %s to %s(%d) %s", ofs, (clock_now(k->id) - s->start) * k->scale,
                  k->unit, s->place, path ? path : "???", line, func ? func : "");
@@ -522,7 +523,7 @@ void Dialann_counter_start(uint16_t cat)
     pthread_mutex_lock(&g_lock);
     struct slot *s = slot_of(&g_counters, cat);
     s->started = 1;
-    s->start = clock_now(kind_of(counter_clocks, 4, s->ctrl)->id);
+    s->start = clock_now(KIND_OF(counter_clocks, s->ctrl)->id);
     pthread_mutex_unlock(&g_lock);
 }
 
@@ -538,7 +539,7 @@ void Dialann_counter_raise(uint16_t cat, const uint16_t *code)
     char *text = utf8(code);
     pthread_mutex_lock(&g_lock);
     struct slot *s = slot_of(&g_counters, cat);
-    const struct clock_kind *k = kind_of(counter_clocks, 4, s->ctrl);
+    const struct clock_kind *k = KIND_OF(counter_clocks, s->ctrl);
     struct label *l;
     for (l = s->labels; l && strcmp(l->code, text) != 0; l = l->next) {
     }
@@ -578,7 +579,7 @@ void Dialann_counter_println(uint16_t cat)
 {
     pthread_mutex_lock(&g_lock);
     struct slot *s = slot_of(&g_counters, cat);
-    const struct clock_kind *k = kind_of(counter_clocks, 4, s->ctrl);
+    const struct clock_kind *k = KIND_OF(counter_clocks, s->ctrl);
     log_line("counter %u: count %ld", cat, s->count);
     for (struct label *l = s->labels; l; l = l->next) {
         if (k->scale != 0) {
