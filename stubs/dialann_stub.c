@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native tracing library, which can't be had here. Built from this file by the
  * build into DIALANN64C.DLL (and copied as libDIALANN32C.so) beside the test and example
- * assemblies. It exports the functions that 002_part/src/Native64.cs and Native32.cs declare.
+ * assemblies. It exports the functions that Dialann.Part/src/Native64.cs and Native32.cs declare.
  *
  * DIALANN_LOG names the log file (standard output when unset); DIALANN_DATA names the settings
  * data file: hex digits, two a byte, white space ignored, bit n is bit n%8 of byte n/8.
