@@ -269,8 +269,8 @@ public static class Dialann {
             // A null msg or a throwing ToString is caught here, and the exception text is printed
             // inside the brackets instead.
             message = msg.ToString();
-        } catch (Exception obj) {
-            message = obj.ToString();
+        } catch (Exception ex) {
+            message = ex.ToString();
         }
         message = message.Replace("\r", "\\r");
         message = message.Replace("\n", "\\n");
@@ -308,15 +308,15 @@ public static class Dialann {
     private static string StackFrameGetFileName(StackFrame sf) {
         // Null without debug symbols. LastIndexOf then throws, the catch swallows it, and null is
         // returned.
-        String bind = sf.GetFileName();
+        String fileName = sf.GetFileName();
         try {
-            int idx = bind.LastIndexOf("\\");
+            int idx = fileName.LastIndexOf("\\");
             if (idx >= 0) {
-                bind = bind.Substring(idx + 1);
+                fileName = fileName.Substring(idx + 1);
             }
         } catch (Exception) {
         }
-        return bind;
+        return fileName;
     }
 
     /// <summary>
@@ -398,9 +398,8 @@ public static class Dialann {
     public static void PrintStack() {
         string     message = "";
         StackTrace st      = new StackTrace(true);
-        int FrameCount     = st.FrameCount;
         // Starts at 1 to skip PrintStack's own frame.
-        for (int i = 1; i < FrameCount; ++ i) {
+        for (int i = 1; i < st.FrameCount; ++ i) {
             StackFrame sf                = st.GetFrame(i);
             if (message.Length != 0) {
                 message = message + "\n";
@@ -414,8 +413,7 @@ public static class Dialann {
         if (IsPrint(num) != 0) {
             string     message = "";
             StackTrace st      = new StackTrace(true);
-            int FrameCount     = st.FrameCount;
-            for (int i = 1; i < FrameCount; ++ i) {
+            for (int i = 1; i < st.FrameCount; ++ i) {
                 StackFrame sf                = st.GetFrame(i);
                 if (message.Length != 0) {
                     message = message + "\n";
@@ -590,11 +588,11 @@ public static class Dialann {
 
 
     /// <summary>
-    /// cnt counts calls since the last hit. die is set to 1 after a Once counter has fired.
+    /// cnt counts calls since the last hit. fired is set to 1 after a Once counter has hit.
     /// </summary>
     internal struct SIsCount {
         public int cnt;
-        public int die;
+        public int fired;
     }
 
     public enum EIsCount {
@@ -607,9 +605,9 @@ public static class Dialann {
     /// and Once gives 0,0,1 and then only 0. A max of 0 or 1 hits on the first call.
     /// </summary>
     public static int IsCount(EIsCount ctrl, uint max) {
-        int bind = 0;
+        int hit = 0;
         if (! iEnable || ! Enable) {
-            return bind;
+            return hit;
         }
         lock(lLock) {
             if (iDIsCount == null) {
@@ -629,23 +627,22 @@ public static class Dialann {
                 iDIsCount.Remove(key);
             } catch (KeyNotFoundException) {
                 val.cnt = 0;
-                val.die = 0;
+                val.fired = 0;
             }
-            if (val.die == 0) {
+            if (val.fired == 0) {
                 val.cnt ++;
                 if (max <= val.cnt) {
-                    // Comparing with 0 means EIsCount.Once.
-                    if (ctrl == 0) {
-                        val.die = 1;
+                    if (ctrl == EIsCount.Once) {
+                        val.fired = 1;
                     } else {
                         val.cnt = 0;
                     }
-                    bind = 1;
+                    hit = 1;
                 }
             }
             iDIsCount.Add(key, val);
         }
-        return bind;
+        return hit;
     }
 
 
