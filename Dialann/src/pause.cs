@@ -68,10 +68,9 @@ namespace Dialann
             {
                 try
                 {
-                    IContainer icontainer = this.components;
-                    if (icontainer != null)
+                    if (this.components != null)
                     {
-                        icontainer.Dispose();
+                        this.components.Dispose();
                     }
                 }
                 finally
