@@ -12,11 +12,11 @@ internal static class Kernel32 {
     internal const UInt32 LOAD_WITH_ALTERED_SEARCH_PATH = 0x00000008;
 
     [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
-    internal static extern IntPtr LoadLibraryExA([In][MarshalAs(UnmanagedType.LPStr)] String name, IntPtr arg1, UInt32 arg2);
+    internal static extern IntPtr LoadLibraryExA([In][MarshalAs(UnmanagedType.LPStr)] String name, IntPtr file, UInt32 flags);
 
     [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
     internal static extern IntPtr LoadLibraryA([In][MarshalAs(UnmanagedType.LPStr)] String name);
 
     [DllImport("KERNEL32", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi)]
-    internal static extern UInt32 FreeLibrary(IntPtr hd);
+    internal static extern UInt32 FreeLibrary(IntPtr module);
 }
