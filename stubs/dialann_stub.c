@@ -272,14 +272,14 @@ static uint32_t read_bits(uint32_t ofs, unsigned size)
         }
         fclose(f);
     }
-    uint32_t bind = 0;
+    uint32_t bits = 0;
     for (unsigned i = 0; i < size && i < 32; i++) {
         uint64_t bit = (uint64_t)ofs + i;
         if (bit / 8 < count && (bytes[bit / 8] >> (bit % 8) & 1)) {
-            bind |= 1u << i;
+            bits |= 1u << i;
         }
     }
-    return bind;
+    return bits;
 }
 
 uint32_t Dialann_read_data(uint16_t ofs, uint16_t size)
