@@ -67,7 +67,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job1_OnlyEnableAndOpenLetOutput_CloseIsFinal() {
+    public void OnlyEnableAndOpenLetOutput_CloseIsFinal() {
         Fresh(() => {
             Dialann.PrintLn("before enable");
             Dialann.Open();
@@ -89,7 +89,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job2_PrintFoldsCrLf_NumberedPrintFollowsData() {
+    public void PrintFoldsCrLf_NumberedPrintFollowsData() {
         Data("01");
         Dialann.Print("a ");
         Dialann.PrintLn("b\r\nc");
@@ -105,7 +105,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job3_PrintObjFormatsNameAndText() {
+    public void PrintObjFormatsNameAndText() {
         Data("01");
         Dialann.PrintObj("x", "a\r\nb");
         Dialann.PrintLnObj(0, "n", 42);
@@ -117,7 +117,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job4_CallerFileLineAndMethod_AssertThatHoldsIsSilent() {
+    public void CallerFileLineAndMethod_AssertThatHoldsIsSilent() {
         Dialann.PrintAssert(true, "holds");
         Dialann.PrintLnAssert(1 == 1, "holds");
         int line = Line(); Dialann.PrintLineLn("here");
@@ -128,7 +128,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job5_PrintStackNamesEachCaller() {
+    public void PrintStackNamesEachCaller() {
         int line = Line(); Dialann.PrintStack();
         string[] lines = Log().TrimEnd('\n').Split('\n');
         Assert.True(lines.Length > 1);
@@ -137,7 +137,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job6_OptionsSetWhatEachLineCarries() {
+    public void OptionsSetWhatEachLineCarries() {
         Assert.Equal(Dialann.ESetOpt.FlushLog, Dialann.SetOpt(Dialann.ESetOpt.FlushLog | Dialann.ESetOpt.AddThreadID | Dialann.ESetOpt.AddFreeText));
         Dialann.SetOptThreadname("worker");
         Dialann.SetOptFreetext("free");
@@ -153,7 +153,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job7_IndentMovesEachLine() {
+    public void IndentMovesEachLine() {
         Dialann.Indent();
         Dialann.PrintLn("a\nb");
         Dialann.Indent();
@@ -168,7 +168,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job8_ReadDataTakesBitsFromTheDataFile() {
+    public void ReadDataTakesBitsFromTheDataFile() {
         Data("a5 0f\n");
         Assert.Equal(0xA5u, Dialann.ReadData(0, 8));
         Assert.Equal(0xFAu, Dialann.ReadData(4, 8));
@@ -185,7 +185,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job9_ScreenShotSavesWindowOrScreen() {
+    public void ScreenShotSavesWindowOrScreen() {
         using (Form form = new Form()) {
             form.ClientSize = new System.Drawing.Size(200, 150);
             form.Show();
@@ -214,7 +214,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job10_PauseDialogTickedStopsPausing() {
+    public void PauseDialogTickedStopsPausing() {
         List<string> shown = new List<string>();
         bool tick = false;
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -245,7 +245,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job11_IsCountHitsEveryMaxthCallPerCallSite() {
+    public void IsCountHitsEveryMaxthCallPerCallSite() {
         List<int> repeat = new List<int>(), once = new List<int>(), other = new List<int>();
         for (int i = 0; i < 6; ++ i) {
             repeat.Add(Dialann.IsCount(Dialann.EIsCount.Repeat, 3));
@@ -272,7 +272,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job12_StopwatchTimesFromStartToPrint() {
+    public void StopwatchTimesFromStartToPrint() {
         Dialann.StopwatchOpen(Dialann.EStopwatch.Tick, 1);
         int line = Line(); Dialann.StopwatchStart(1);
         Thread.Sleep(30);
@@ -289,7 +289,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job13_CounterCountsAndTimesByLabel() {
+    public void CounterCountsAndTimesByLabel() {
         Dialann.CounterOpen(Dialann.ECounter.Cnt, 2);
         Dialann.CounterRaise(2, "a");
         Dialann.CounterRaise(2, "b");
@@ -309,7 +309,7 @@ public class DialannTests {
     }
 
     [Fact]
-    public void Job14_MutexCheckWarnsOnSecondThreadInside() {
+    public void MutexCheckWarnsOnSecondThreadInside() {
         Dialann.AddMutexCheck();
         Dialann.SubMutexCheck();
         Assert.Equal("", Log());
